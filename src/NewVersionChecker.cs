@@ -98,10 +98,7 @@ namespace ASCOM.PyxisLE_ASCOM
                     //Once we've found the product we can retrieve the version number and url for the software page
                     if (foundProduct)
                     {
-                        // Reading resumes just after the product's opening tag and runs to the end
-                        // of the document, so "version" or "url" elements of later products also
-                        // overwrite the values found for this one.
-                        while (textReader.Read())
+                        while (textReader.Read() && !(textReader.NodeType == XmlNodeType.EndElement && textReader.Name == Product.ToString()))
                         {
 
                             //Mark the node

@@ -16,6 +16,7 @@ public class NewVersionCheckerTests : IDisposable
     private const string UpdateFile =
         "<?xml version=\"1.0\"?><versionGetter>" +
         "<PyxisLE><version>2.1.0</version><url>http://example.test/pyxisle</url></PyxisLE>" +
+        "<OtherProduct><version>9.9</version><url>http://example.test/other</url></OtherProduct>" +
         "</versionGetter>";
 
     // Answers every request with _xml, as a proxy in front of the vendor's host would.
