@@ -118,7 +118,7 @@ namespace ASCOM.PyxisLE_ASCOM
                                         // Throws FormatException or ArgumentException when the
                                         // text is not a dotted version such as "1.2.3"; the
                                         // exception reaches the caller through the rethrow below.
-                                        _LatestVersionNumber = new System.Version(textReader.Value);
+                                        _LatestVersionNumber = new Version(textReader.Value);
                                         break;
                                     case "url":
                                         _url = textReader.Value;
